@@ -8,7 +8,6 @@ using System.Xml.Serialization;
 using System.Reflection;
 using System.Threading;
 
-using FileWorks;
 using Microsoft.Win32;
 using Logify.Alert;
 

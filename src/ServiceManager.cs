@@ -1,0 +1,23 @@
+using System.Runtime.Remoting;
+using System.Runtime.Remoting.Channels;
+using System.Runtime.Remoting.Channels.Tcp;
+
+namespace ToolboxAnalyzer {
+    /// <summary>
+    /// The Remoting channels of the two processes: the administrator helper serves ServiceAdmin,
+    /// the main process reaches it through Activator.GetObject.
+    /// </summary>
+    public static class ServiceManager {
+        public const string ServiceName = "ToolboxAnalyzerServiceAdmin";
+        public const int Port = 11113;
+
+        public static void RegisterServiceAdmin() {
+            ChannelServices.RegisterChannel(new TcpServerChannel(Port), false);
+            RemotingConfiguration.RegisterWellKnownServiceType(typeof(ServiceAdmin), ServiceName, WellKnownObjectMode.Singleton);
+        }
+
+        public static void RegisterClientChannel() {
+            ChannelServices.RegisterChannel(new TcpClientChannel(), false);
+        }
+    }
+}
