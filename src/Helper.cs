@@ -156,9 +156,15 @@ namespace ToolboxAnalyzer {
                 // Remoting endpoint.
                 var str = string.Format("tcp://{0}:{1}/{2}", Environment.MachineName, 11113, ServiceManager.ServiceName);
                 agentAdmin = (ServiceAdmin)Activator.GetObject(typeof(ServiceAdmin), str);
-                if (!PingAdminAgent()) {
-                    hasPrivelegesProblem = true;
-                    return false;
+                // The helper opens its channel a moment after it starts, so the first ping is
+                // retried while the helper runs, for a bounded time.
+                var startDeadline = DateTime.Now.AddSeconds(30);
+                while (!PingAdminAgent()) {
+                    if (adminProcess.HasExited || DateTime.Now > startDeadline) {
+                        hasPrivelegesProblem = true;
+                        return false;
+                    }
+                    Thread.Sleep(500);
                 }
                 return true;
             }

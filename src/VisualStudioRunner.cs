@@ -224,12 +224,12 @@ namespace ToolboxAnalyzer {
         }
 
         /// <summary>
-        /// Polls once a second with no limit. If the environment never registers its DTE, this
-        /// thread keeps polling.
+        /// Polls once a second while the process runs. If the environment exits without
+        /// registering its DTE (a crash), this gives up and returns null.
         /// </summary>
         EnvDTE.DTE GetCurrentDTE(Process p, string vsVersionString) {
             string dteName = GetDteName(vsVersionString, p.Id.ToString());
-            while(true) {
+            while(!p.HasExited) {
                 Thread.Sleep(1000);
                 var dtes = GetCurrentDTE(vsVersionString);
                 foreach(var key in dtes.Keys) {
@@ -240,6 +240,7 @@ namespace ToolboxAnalyzer {
                     }
                 }
             }
+            return null;
         }
 
         Dictionary<string, EnvDTE.DTE> GetCurrentDTE(string vsVersionString) {
