@@ -18,14 +18,14 @@ static class Devenv {
     const string PackageSource = "Microsoft.VisualStudio.IDE.ToolboxControlsInstaller.ToolboxInstallerPackage";
 
     static int Main(string[] args) {
+        if (Array.Exists(args, arg => arg.Equals("/updateconfiguration", StringComparison.OrdinalIgnoreCase)))
+            return 0;
         string visualStudioKeyName = Environment.Is64BitOperatingSystem ? @"SOFTWARE\WOW6432Node\Microsoft\VisualStudio" : @"SOFTWARE\Microsoft\VisualStudio";
         string version = FindOwnVersion(visualStudioKeyName);
         if (version == null) {
             Console.Error.WriteLine("devenv: no Visual Studio edition has this folder as its InstallDir");
             return 1;
         }
-        if (Array.Exists(args, arg => arg.Equals("/updateconfiguration", StringComparison.OrdinalIgnoreCase)))
-            return 0;
         int logIndex = Array.FindIndex(args, arg => arg.Equals("/log", StringComparison.OrdinalIgnoreCase));
         var descriptions = new List<string>();
         string editionKeyName = visualStudioKeyName + "\\" + version;
