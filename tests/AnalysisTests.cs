@@ -34,6 +34,7 @@ namespace ToolboxAnalyzer.Tests {
             Assert.True(File.Exists(Path.Combine(Helper.GetAppDataFolderPath(), "ActivityLog_1.xml")));
             Assert.Equal("ShowFinalMessage", gui.Calls.Last());
             Assert.True(controller.IsFinished);
+            Assert.True(WaitFor(() => File.ReadAllText(Logger.SelfLogPath).Contains("Dte thread failed"), 5000), "the DTE thread still polls after Visual Studio has exited");
         }
 
         AnalyzeItemAfterVSRunned CreateAfterRunItem(VsInfo vsInfo) {
