@@ -51,37 +51,23 @@ namespace ToolboxAnalyzer.Tests {
         /// </summary>
         [Fact]
         public void AdminHelperServesWhileItsParentRunsAndEndsAfter() {
-            if (Ping())
+            if (PingServiceAdmin())
                 GetServiceAdmin().Finish();
-            Assert.True(WaitFor(() => !Ping(), 20000));
+            Assert.True(WaitFor(() => !PingServiceAdmin(), 20000));
 
             using (Process parent = Process.Start("sleep", "4"))
             using (Process helper = StartHelper(parent.Id)) {
-                Assert.True(WaitFor(Ping, 20000));
+                Assert.True(WaitFor(PingServiceAdmin, 20000));
                 parent.WaitForExit();
                 Assert.True(helper.WaitForExit(20000));
             }
 
             StartHelper(Process.GetCurrentProcess().Id).Dispose();
-            Assert.True(WaitFor(Ping, 20000));
+            Assert.True(WaitFor(PingServiceAdmin, 20000));
         }
 
         static Process StartHelper(int parentId) {
             return Process.Start(new ProcessStartInfo(Path.Combine(BaseDirectory, "ToolboxAnalyzer.exe"), "/launcher " + parentId) { UseShellExecute = false });
-        }
-
-        static ServiceAdmin GetServiceAdmin() {
-            return (ServiceAdmin)Activator.GetObject(typeof(ServiceAdmin), string.Format("tcp://{0}:11113/{1}", Environment.MachineName, ServiceManager.ServiceName));
-        }
-
-        static bool Ping() {
-            try {
-                GetServiceAdmin().Ping();
-                return true;
-            }
-            catch {
-                return false;
-            }
         }
     }
 }

@@ -35,6 +35,9 @@ namespace ToolboxAnalyzer.Tests {
             Environment.SetEnvironmentVariable("PATH", BaseDirectory + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
             ServiceManager.RegisterClientChannel();
             AppDomain.CurrentDomain.DomainUnload += (sender, e) => Directory.Delete(TempRoot, true);
+            // A helper left by an earlier run holds the port until it sees that its parent has
+            // ended, within Helper.PingInterval.
+            WaitFor(() => !PingServiceAdmin(), 30000);
             SaveAssembly(VendorAssembly, BaseDirectory);
             SaveAssembly(AnalyzerOnlyAssembly, BaseDirectory);
         }
@@ -97,6 +100,20 @@ namespace ToolboxAnalyzer.Tests {
         public static void SetValue(RegistryKey root, string keyName, string valueName, object value, RegistryValueKind kind) {
             using (RegistryKey key = root.CreateSubKey(keyName))
                 key.SetValue(valueName, value, kind);
+        }
+
+        public static ServiceAdmin GetServiceAdmin() {
+            return (ServiceAdmin)Activator.GetObject(typeof(ServiceAdmin), string.Format("tcp://{0}:11113/{1}", Environment.MachineName, ServiceManager.ServiceName));
+        }
+
+        public static bool PingServiceAdmin() {
+            try {
+                GetServiceAdmin().Ping();
+                return true;
+            }
+            catch {
+                return false;
+            }
         }
 
         public static bool WaitFor(Func<bool> condition, int milliseconds) {

@@ -12,6 +12,10 @@ using Microsoft.Win32;
 
 static class Reg {
     const string Header = "Windows Registry Editor Version 5.00";
+    /// <summary>
+    /// Beside the loaded hives: the file of each, by its name, for UNLOAD to write it back.
+    /// </summary>
+    const string HiveFilesKeyName = "reg-loaded-hive-files";
 
     static int Main(string[] args) {
         try {
@@ -33,25 +37,31 @@ static class Reg {
                     break;
                 case "LOAD":
                     RegistryKey loadRoot = GetRoot(args[1], out subKeyName);
-                    if (File.Exists(HiveRecordPath(subKeyName)))
-                        throw new InvalidOperationException("A hive is already loaded as " + args[1]);
+                    using (RegistryKey loaded = loadRoot.OpenSubKey(subKeyName)) {
+                        if (loaded != null)
+                            throw new InvalidOperationException("A hive is already loaded as " + args[1]);
+                    }
                     string[] lines = File.ReadAllLines(args[2]);
                     using (RegistryKey hive = loadRoot.CreateSubKey(subKeyName)) {
                         Import(lines, hive);
                     }
-                    Directory.CreateDirectory(Path.GetDirectoryName(HiveRecordPath(subKeyName)));
-                    File.WriteAllText(HiveRecordPath(subKeyName), Path.GetFullPath(args[2]));
+                    using (RegistryKey hiveFiles = loadRoot.CreateSubKey(HiveFilesKeyName)) {
+                        hiveFiles.SetValue(subKeyName, Path.GetFullPath(args[2]));
+                    }
                     break;
                 case "UNLOAD":
                     RegistryKey unloadRoot = GetRoot(args[1], out subKeyName);
-                    string recordPath = HiveRecordPath(subKeyName);
-                    using (RegistryKey hive = unloadRoot.OpenSubKey(subKeyName))
-                    using (var writer = new StreamWriter(File.ReadAllText(recordPath), false, Encoding.Unicode)) {
-                        writer.WriteLine(Header);
-                        Export(writer, hive, string.Empty);
+                    using (RegistryKey hiveFiles = unloadRoot.OpenSubKey(HiveFilesKeyName, true))
+                    using (RegistryKey hive = unloadRoot.OpenSubKey(subKeyName)) {
+                        if (hive == null)
+                            throw new InvalidOperationException("No hive is loaded as " + args[1]);
+                        using (var writer = new StreamWriter((string)hiveFiles.GetValue(subKeyName), false, Encoding.Unicode)) {
+                            writer.WriteLine(Header);
+                            Export(writer, hive, string.Empty);
+                        }
+                        hiveFiles.DeleteValue(subKeyName);
                     }
                     unloadRoot.DeleteSubKeyTree(subKeyName);
-                    File.Delete(recordPath);
                     break;
                 default:
                     throw new ArgumentException("Unknown operation: " + args[0]);
@@ -65,12 +75,6 @@ static class Reg {
         }
     }
 
-    /// <summary>
-    /// Where LOAD records the file of a loaded hive, for UNLOAD to write it back.
-    /// </summary>
-    static string HiveRecordPath(string hiveName) {
-        return Path.Combine(Path.Combine(Path.GetTempPath(), "reg-loaded-hives"), hiveName.ToLowerInvariant());
-    }
 
     static RegistryKey GetRoot(string keyName, out string subKeyName) {
         int separator = keyName.IndexOf('\\');
