@@ -9,10 +9,9 @@ namespace ToolboxAnalyzer {
     /// </summary>
     public static class ServiceManager {
         public const string ServiceName = "ToolboxAnalyzerServiceAdmin";
-        public const int Port = 11113;
 
         public static void RegisterServiceAdmin() {
-            ChannelServices.RegisterChannel(new TcpServerChannel(Port), false);
+            ChannelServices.RegisterChannel(new TcpServerChannel(11113), false);
             RemotingConfiguration.RegisterWellKnownServiceType(typeof(ServiceAdmin), ServiceName, WellKnownObjectMode.Singleton);
         }
 
