@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Microsoft.VisualStudio.Shell.Interop;
 
 namespace ToolboxAnalyzer {
@@ -19,16 +20,17 @@ namespace ToolboxAnalyzer {
 
         public void TryBackupKey(string keyName) {
             // The file name is the last segment after the final backslash, e.g.
-            // "HKEY_CURRENT_USER\Software\X\Toolbox" gives "Toolbox.reg"; keys sharing a last
-            // segment overwrite the same file.
+            // "HKEY_CURRENT_USER\Software\X\Toolbox" gives "Toolbox.reg"; a key whose last
+            // segment another key already has gets a numbered file of its own.
             string fileName = keyName.Remove(0, keyName.LastIndexOf('\\') + 1);
             string backupKey = Path.Combine(backupDirPath, string.Format("{0}.reg", fileName));
             // Only the first backup path per key is recorded, so retrying a key keeps its original
             // entry.
             if (!registryKeysBackuped.ContainsKey(keyName))
             {
-                registryKeysBackuped[keyName] = backupKey;
+                registryKeysBackuped[keyName] = registryKeysBackuped.Values.Contains(backupKey, StringComparer.OrdinalIgnoreCase) ? Path.Combine(backupDirPath, string.Format("{0}_{1}.reg", fileName, registryKeysBackuped.Count)) : backupKey;
             }
+            backupKey = registryKeysBackuped[keyName];
 
             bool notEnoughPrivelegesException = false;
             // The export outcome does not affect the recorded entry, so a failed export is still

@@ -44,10 +44,9 @@ namespace ToolboxAnalyzer {
                 list.Add(cbSilverlight.Text);
             if(cbWPF.Checked)
                 list.Add(cbWPF.Text);
-            if(cbOther.Checked)
+            // With Other ticked but its text box empty, nothing is added for it.
+            if(cbOther.Checked && !string.IsNullOrEmpty(tbPlatform.Text))
                 list.Add(tbPlatform.Text);
-            // Other with an empty text box still adds an entry, so the platform counts as answered
-            // and a trailing empty item is joined.
             return list.Count == 0 ? string.Empty : string.Format("Platform: {0}", string.Join(", ", list));
         }
         string GetScope() {

@@ -92,10 +92,15 @@ namespace ToolboxAnalyzer {
             }
 
             // Detection of broken VS2017 instances runs off the UI thread; the controls stay
-            // disabled from the Shown handler until it returns, so the user cannot start analysis
-            // on a half-examined list.
+            // disabled from the Shown handler until it returns or fails, so the user cannot start
+            // analysis on a half-examined list.
             taskFactory.StartNew(() => {
-                vsController.FindBrokenVS2017Instances(vsInstances, this);
+                try {
+                    vsController.FindBrokenVS2017Instances(vsInstances, this);
+                }
+                catch (Exception err) {
+                    AddToInternalLog(string.Format("Error: the detection of broken Visual Studio 2017 instances has failed:\r\n{0}", err.ToString()));
+                }
 
                 SetAllControlsEnabled(true);
             });
@@ -192,6 +197,7 @@ namespace ToolboxAnalyzer {
 
                     MessageBox.Show(this, "Toolbox settings were not found", "DevExpress Toolbox Analyzer", MessageBoxButtons.OK, MessageBoxIcon.Stop);
                     AddToUserLog("The Restoring toolbox operation has failed");
+                    SetAllControlsEnabled(true);
                 }
             }) { IsBackground = true }.Start();
         }

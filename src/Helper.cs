@@ -380,13 +380,15 @@ namespace ToolboxAnalyzer {
                             var fileName = Path.GetFileName((string)subkey.GetValue("SetupFilePath", string.Empty));
                             // The name is shown without its extension, for example
                             // "Setup-16.1.4.exe" becomes "Setup-16.1.4".
-                            fileName = fileName.Remove(fileName.LastIndexOf("."));
+                            fileName = Path.GetFileNameWithoutExtension(fileName);
                             notSupportedVersions.Add(fileName);
                         }
                         else {
                             hasAnotherVersions = true;
                         }
+                        subkey.Close();
                     }
+                    registryKey.Close();
                 }
             }
             return notSupportedVersions;
@@ -420,6 +422,7 @@ namespace ToolboxAnalyzer {
                         var subkey_path = registryKey.OpenSubKey(subkeyName);
 
                         var fileExe = (string)subkey_path.GetValue("SetupFilePath", string.Empty);
+                        subkey_path.Close();
                         if (string.IsNullOrEmpty(fileExe)) {
                             Logger.AddToInternalLog(key + @"\" + subkeyName + " - SetupFilePath value not found");
                             continue;
@@ -446,6 +449,7 @@ namespace ToolboxAnalyzer {
                                 result.Add(zipPath);
                         }
                     }
+                    registryKey.Close();
                 }
             }
 
@@ -465,8 +469,8 @@ namespace ToolboxAnalyzer {
                 return false;
 
             try {
-                // The mail dialog runs on its own STA thread; the background flag set below stays
-                // true until the thread ends.
+                // The mail dialog runs on its own STA thread; the background flag is set before it
+                // starts and stays true until the thread ends.
                 var mailThread = new Thread(new ParameterizedThreadStart((obj) => {
                     MAPI mailMessage = new MAPI();
                     mailMessage.AddRecipientTo("support@vendor.example");
@@ -482,8 +486,8 @@ namespace ToolboxAnalyzer {
 
                 mailThread.SetApartmentState(ApartmentState.STA);
                 mailThread.IsBackground = true;
-                mailThread.Start(files);
                 BeginBackgroundExecution();
+                mailThread.Start(files);
 
                 return true;
             }

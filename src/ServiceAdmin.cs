@@ -21,7 +21,7 @@ namespace ToolboxAnalyzer {
         /// </summary>
         public void Ping() { }
         public bool ImportKey(string filePath) {
-            Logger.AddToInternalLog(string.Format(string.Format("AdminProcess: Trying to import the registry key - {0}", filePath)));
+            Logger.AddToInternalLog(string.Format("AdminProcess: Trying to import the registry key - {0}", filePath));
             bool result;
             try {
                 // Quotes in the path are trimmed before the path is wrapped in quotes again, so an
@@ -123,7 +123,7 @@ namespace ToolboxAnalyzer {
         /// </summary>
         public bool DeleteRegistryKeysLM(string rootKey, string[] keyNames) {
             string hkLMPath;
-            if(rootKey.StartsWith(Microsoft.Win32.Registry.LocalMachine.Name)) {
+            if(rootKey.Trim(new char[] { '\"' }).StartsWith(Microsoft.Win32.Registry.LocalMachine.Name)) {
                 // The extra 1 in the length also strips the backslash after the hive name, for
                 // example "HKEY_LOCAL_MACHINE\SOFTWARE\X" becomes "SOFTWARE\X".
                 hkLMPath = rootKey.Trim(new char[] { '\"' }).Remove(0, Microsoft.Win32.Registry.LocalMachine.Name.Length + 1);
@@ -135,11 +135,13 @@ namespace ToolboxAnalyzer {
             if(parentKey == null) {
                 return true;
             }
-            foreach(string keyName in keyNames) {
-                // DeleteSubKeyTree throws if a child is missing, so one absent name stops the loop
-                // and the exception reaches the caller.
-                parentKey.DeleteSubKeyTree(keyName.Trim(new char[] { '\"' }));
-                Logger.AddToInternalLog(string.Format("AdminProcess: Delete registry key {0}\\{1}", parentKey.Name, keyName));
+            using(parentKey) {
+                foreach(string keyName in keyNames) {
+                    // DeleteSubKeyTree throws if a child is missing, so one absent name stops the
+                    // loop and the exception reaches the caller.
+                    parentKey.DeleteSubKeyTree(keyName.Trim(new char[] { '\"' }));
+                    Logger.AddToInternalLog(string.Format("AdminProcess: Delete registry key {0}\\{1}", parentKey.Name, keyName));
+                }
             }
             return true;
         }

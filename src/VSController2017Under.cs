@@ -24,6 +24,9 @@ namespace ToolboxAnalyzer {
                 Logger.AddToInternalLog(e.ToString());
                 return string.Empty;
             }
+            finally {
+                vsLM.Close();
+            }
             if(string.IsNullOrEmpty(installPath)) {
                 return string.Empty;
             }

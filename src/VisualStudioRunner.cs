@@ -233,9 +233,9 @@ namespace ToolboxAnalyzer {
                 Thread.Sleep(1000);
                 var dtes = GetCurrentDTE(vsVersionString);
                 foreach(var key in dtes.Keys) {
-                    // Matching includes the process id, so other running instances of the same
-                    // edition are ignored.
-                    if(key.IndexOf(dteName) != -1 && dtes[key] != null) {
+                    // The whole name, process id included, must match, so other running
+                    // instances of the same edition are ignored.
+                    if(string.Equals(key, dteName, StringComparison.InvariantCultureIgnoreCase) && dtes[key] != null) {
                         return dtes[key];
                     }
                 }

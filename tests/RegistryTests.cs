@@ -95,22 +95,33 @@ namespace ToolboxAnalyzer.Tests {
             Assert.Contains("Visual Studio configuration fixed.", gui.UserLog);
         }
 
+        /// <summary>
+        /// The backup folder's name holds braces, and the key of another edition has the same
+        /// last name; that one is deleted under its quoted full name.
+        /// </summary>
         [Fact]
-        public void MachineKeyIsBackedUpDeletedAndRestored() {
+        public void MachineKeysAreBackedUpDeletedAndRestored() {
             RegisterEdition(VsVersion.v2015, true, VendorAssembly);
+            RegisterEdition(VsVersion.v2013, true, VendorAssembly);
             VsInfo vsInfo = CreateVsInfo(VsVersion.v2015);
+            string otherRoot = CreateVsInfo(VsVersion.v2013).KeyToolboxControlsInstallerLM;
             RegistryController controller = CreateController(vsInfo);
-            var backup = new BackupRegistryController(Path.Combine(Helper.GetAppDataFolderPath(), "backup"), gui, controller);
+            var backup = new BackupRegistryController(Path.Combine(Helper.GetAppDataFolderPath(), "{backup}"), gui, controller);
             string keyName = vsInfo.KeyToolboxControlsInstallerLM + "\\" + VendorAssembly;
+            string otherKeyName = otherRoot + "\\" + VendorAssembly;
             controller.SerializeCURegistryKey(vsInfo.KeyToolboxControlsInstallerCacheCU);
 
             backup.TryBackupKey(Registry.LocalMachine.Name + "\\" + keyName);
+            backup.TryBackupKey(Registry.LocalMachine.Name + "\\" + otherKeyName);
             bool hasPrivelegesProblem;
             Assert.True(Helper.DeleteRegistryKeysLM(vsInfo.KeyToolboxControlsInstallerLM, new[] { VendorAssembly }, out hasPrivelegesProblem));
+            Assert.True(Helper.DeleteRegistryKeysLM("\"" + Registry.LocalMachine.Name + "\\" + otherRoot + "\"", new[] { VendorAssembly }, out hasPrivelegesProblem));
             Assert.False(controller.ExistsKey(keyName));
+            Assert.False(controller.ExistsKey(otherKeyName));
             backup.RestoreRegistryToolbox();
 
             Assert.Equal(VendorAssembly, GetMachineValue(keyName, "Codebase"));
+            Assert.Equal(VendorAssembly, GetMachineValue(otherKeyName, "Codebase"));
             Assert.Empty(gui.Calls);
         }
 

@@ -75,12 +75,16 @@ namespace ToolboxAnalyzer.Tests {
             SetValue(Registry.LocalMachine, componentsKey + @"\v17.1", "SetupFilePath", Path.Combine(TempRoot, "Setup-17.1.5.exe"), RegistryValueKind.String);
         }
 
+        /// <summary>
+        /// A version without its setup file is listed with an empty name.
+        /// </summary>
         [Fact]
         public void VendorVersionsThatDoNotSupportTheEditionAreFound() {
             RegisterVendorVersions();
+            SetValue(Registry.LocalMachine, Helper.GetRegistryKeyByCurrentBitOS(ToolboxAnalyzerConsts.KeysRootDevExpressFormat[0]) + @"\v16.2", "Build", "0", RegistryValueKind.String);
             bool hasAnotherVersions;
 
-            Assert.Equal(new[] { "Setup-16.1.4" }, Helper.FindNotSupportedWithVSDXVersions(VsVersion.v2017, out hasAnotherVersions));
+            Assert.Equal(new[] { "", "Setup-16.1.4" }, Helper.FindNotSupportedWithVSDXVersions(VsVersion.v2017, out hasAnotherVersions).OrderBy(name => name));
             Assert.True(hasAnotherVersions);
         }
 
